@@ -56,7 +56,7 @@ namespace WinFormsApp1
             txtRegisterOtp = new TextBox { Font = new Font("Segoe UI", 10F), BackColor = ThemeStealthControlBackground, ForeColor = ThemeStealthText, BorderStyle = BorderStyle.FixedSingle, Size = new Size(250, 25), Anchor = AnchorStyles.None, Margin = new Padding(0, 0, 0, 10), TabIndex = 5, Visible = false };
             btnSendOtp = new Button { Text = "Send OTP", Font = new Font("Segoe UI", 10F, FontStyle.Bold), Size = new Size(120, 35), FlatStyle = FlatStyle.Flat, BackColor = ThemeStealthAccent, ForeColor = Color.White, Cursor = Cursors.Default, TabIndex = 6 };
             ApplyButtonTheme(btnSendOtp, true);
-            btnRegister = new Button { Text = "Verify & Register", Font = new Font("Segoe UI", 10F, FontStyle.Bold), Size = new Size(150, 35), FlatStyle = FlatStyle.Flat, BackColor = ThemeStealthAccent, ForeColor = Color.White, Cursor = Cursors.Default, TabIndex = 7, Visible = false };
+            btnRegister = new Button { Text = "Verify && Register", Font = new Font("Segoe UI", 10F, FontStyle.Bold), Size = new Size(150, 35), FlatStyle = FlatStyle.Flat, BackColor = ThemeStealthAccent, ForeColor = Color.White, Cursor = Cursors.Default, TabIndex = 7, Visible = false };
             ApplyButtonTheme(btnRegister, true);
             btnBackToLoginFromRegister = new Button { Text = "Back to Login", AutoSize = true, FlatStyle = FlatStyle.Flat, ForeColor = ThemeStealthAccent, Cursor = Cursors.Default, Margin = new Padding(0, 8, 0, 0), TabIndex = 8 };
             btnBackToLoginFromRegister.FlatAppearance.BorderSize = 0;
